@@ -6,6 +6,15 @@ using TwinCAT.Ads;
 
 namespace Privalix.Forms
 {
+	#region "Enums" (TcButtonType)
+	public delegate void TcErrorEventHandler(object sender, string msg, Exception ex);
+	public delegate void TcAdsStateChangedEventHandler(AdsState state);
+	/// <summary>
+	/// Set is 0 and the others follow as 1 to 4.
+	/// </summary>
+	public enum TcButtonType { Set = 0, Reset, Toggle, PositiveFlank, NegativeFlank };
+	#endregion
+
 	/// <summary>
 	/// A Button class to write PLC variables
 	/// </summary>

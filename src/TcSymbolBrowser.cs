@@ -23,7 +23,7 @@ namespace Privalix.Forms
 		private System.Windows.Forms.ToolStripButton toolStripButton4;
 		private System.Windows.Forms.ToolStripTextBox toolStripTextBox1;
 		private System.Windows.Forms.ImageList imageListSymBrowser;
-		private TwinCAT.Ads.TcAdsPlcServer adsPlcServer;
+		private TcAdsPlcServer adsPlcServer;
 		private System.Windows.Forms.TreeView treeViewSymbols;
 		private System.Windows.Forms.ToolStripButton toolStripButtonFind;
 		private string filter;
