@@ -541,8 +541,9 @@ namespace Privalix.Forms
                     case AdsDatatypeId.ADST_REAL64:
                         return binReader.ReadDouble();
                     case AdsDatatypeId.ADST_STRING:
-                        // Always consumes 255 characters, whatever the declared string length is.
-                        return new string(binReader.ReadChars(255));
+                        // Always consumes 255 characters, whatever the declared string length is;
+                        // the value ends at its terminator.
+                        return GetString(new string(binReader.ReadChars(255)));
                     default:
                         return null;
                 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using TwinCAT.Ads;
@@ -33,6 +35,32 @@ namespace Privalix.Forms.Tests
         public static string Text(Control control, string childName)
         {
             return control.Controls[childName].Text;
+        }
+
+        /// <summary>Calls a control's protected On... method, as the control's own input would.</summary>
+        public static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { e.GetType() }, null)
+                .Invoke(control, new object[] { e });
+        }
+
+        /// <summary>
+        /// Runs action; a timer hands each modal form that it opens to handle, which must close it.
+        /// </summary>
+        public static void WithModal(Action action, Action<Form> handle)
+        {
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            {
+                timer.Interval = 200;
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in new ArrayList(Application.OpenForms))
+                        if (form.Modal)
+                            handle(form);
+                };
+                timer.Start();
+                action();
+            }
         }
 
         /// <summary>A fresh device, running, with the variables most tests use.</summary>
