@@ -531,6 +531,7 @@ namespace Privalix.Forms
             this.lvData.TabIndex = 0;
             this.lvData.UseCompatibleStateImageBehavior = false;
             this.lvData.View = System.Windows.Forms.View.Details;
+            this.lvData.DoubleClick += new System.EventHandler(this.lvData_DoubleClick);
             // 
             // TcValueTable
             // 
