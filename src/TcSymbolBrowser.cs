@@ -476,7 +476,7 @@ namespace Privalix.Forms
 		bool FindNextText(TreeNode treeNode)
 		{
 			bool found=false;
-			while (found==false && treeNode.NextNode!=null)
+			while (found==false && treeNode!=null)
 			{
 				if (treeNode.FirstNode!=null) 
 				{
@@ -489,10 +489,10 @@ namespace Privalix.Forms
 					}
 					else found=FindNextText(subNode);
 				}				
-				if (found==false && treeNode.NextNode!=null) 
+				if (found==false) 
 				{
 					treeNode=treeNode.NextNode;
-					if (treeNode.Text.Contains(searchString))
+					if (treeNode!=null && treeNode.Text.Contains(searchString))
 					{
 						treeNode.Expand();
 						treeViewSymbols.SelectedNode=treeNode;
