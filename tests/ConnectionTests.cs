@@ -37,6 +37,11 @@ namespace Privalix.Forms.Tests
                 Assert.Equal("STOP", Ui.Text(state, "labelTcRunning"));
                 Assert.Equal("STOP", Ui.Text(state, "labelPlcRunning"));
                 Assert.False(server.PlcIsRunning);
+
+                server.ClientNetId = "";
+                server.Reconnect();
+                Assert.Equal("RUN", Ui.Text(state, "labelTcRunning"));
+                Assert.Equal("RUN", Ui.Text(state, "labelPlcRunning"));
             }
         }
 
@@ -79,6 +84,33 @@ namespace Privalix.Forms.Tests
                 Assert.Throws<AdsErrorException>(() => plc.ReadSymbol("MAIN.nCount"));
                 Assert.Throws<AdsErrorException>(() => plc.WriteSymbol("MAIN.nCount", "1"));
                 Assert.Throws<AdsErrorException>(() => plc.Read(count.IndexGroup, count.IndexOffset, ref stream));
+            }
+        }
+    
+
+        [Fact]
+        public void SymbolListsAndStreamsByName()
+        {
+            Ui.Device();
+            AdsDevice.Declare("MAIN.aValues", "ARRAY [1..3] OF INT", AdsDatatypeId.ADST_INT16, 6, "");
+            using (TcAdsPlcServer server = new TcAdsPlcServer(801, ""))
+            {
+                TcAdsPlcClient plc = server.PlcClient;
+                Assert.Equal(5, plc.GetSymbolCount(false));
+                Assert.Equal(5, plc.GetSymbols(false).Count);
+                Assert.Equal("MAIN.NCOUNT", plc.GetFirstSymbol(false).NextSymbol.Name);
+                Assert.Equal("a counter", plc.ReadSymbolInfo("main.ncount").Comment);
+                Assert.Null(plc.ReadSymbolInfo("MAIN.nothing"));
+
+                plc.WriteAny("MAIN.aValues", new short[] { 4, 5, 6 });
+                Assert.Equal(new short[] { 4, 5, 6 }, plc.ReadAny("MAIN.aValues", typeof(short[]), new int[] { 3 }));
+                AdsStream stream = new AdsStream(6);
+                plc.Read("MAIN.aValues", ref stream);
+                Assert.Equal(new byte[] { 4, 0, 5, 0, 6, 0 }, stream.ToArray());
+                AdsStream one = new AdsStream(2);
+                one.WriteByte(9);
+                plc.Write("MAIN.nCount", one);
+                Assert.Equal((short)9, AdsDevice.GetValue("MAIN.nCount"));
             }
         }
     }
