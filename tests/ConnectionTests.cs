@@ -86,7 +86,6 @@ namespace Privalix.Forms.Tests
                 Assert.Throws<AdsErrorException>(() => plc.Read(count.IndexGroup, count.IndexOffset, ref stream));
             }
         }
-    
 
         [Fact]
         public void SymbolListsAndStreamsByName()
