@@ -54,7 +54,6 @@ namespace TwinCAT.Ads
     public struct StateInfo
     {
         public AdsState AdsState { get; set; }
-        public short DeviceState { get; set; }
     }
 
     public struct AdsVersion
@@ -76,20 +75,18 @@ namespace TwinCAT.Ads
 
     public class AdsNotificationEventArgs : EventArgs
     {
-        public AdsNotificationEventArgs(int notificationHandle, object userData, AdsStream dataStream, int offset, int length)
+        public AdsNotificationEventArgs(int notificationHandle, object userData, AdsStream dataStream, int offset)
         {
             NotificationHandle = notificationHandle;
             UserData = userData;
             DataStream = dataStream;
             Offset = offset;
-            Length = length;
         }
 
         public int NotificationHandle { get; private set; }
         public object UserData { get; private set; }
         public AdsStream DataStream { get; private set; }
         public int Offset { get; private set; }
-        public int Length { get; private set; }
     }
 
     public class AdsStateChangedEventArgs : EventArgs

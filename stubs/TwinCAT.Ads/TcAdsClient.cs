@@ -315,7 +315,7 @@ namespace TwinCAT.Ads
                 n.LastSent = DateTime.Now;
                 Array.Copy(data, 0, n.Stream.GetBuffer(), n.Offset, data.Length);
                 if (AdsNotification != null)
-                    AdsNotification(this, new AdsNotificationEventArgs(pair.Key, n.UserData, n.Stream, n.Offset, n.Length));
+                    AdsNotification(this, new AdsNotificationEventArgs(pair.Key, n.UserData, n.Stream, n.Offset));
             }
         }
         #endregion
