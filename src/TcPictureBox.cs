@@ -423,6 +423,14 @@ namespace Privalix.Forms
             {
                 return;
             }
+            finally
+            {
+                // The external handler runs after the picture is updated, for every notification.
+                if (ValueChangedHandlerExternal != null)
+                {
+                    ValueChangedHandlerExternal(sender, notificationItem);
+                }
+            }
         }
 
         private Color BackgroundImageColor(Image image)

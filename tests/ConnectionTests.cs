@@ -23,6 +23,11 @@ namespace Privalix.Forms.Tests
 
                 AdsDevice.PlcState = AdsState.Run;
                 Assert.True(Ui.Until(() => Ui.Text(state, "labelPlcRunning") == "RUN"));
+
+                AdsDevice.SystemState = AdsState.Stop;
+                Assert.True(Ui.Until(() => Ui.Text(state, "labelTcRunning") == "STOP"));
+                AdsDevice.SystemState = AdsState.Run;
+                Assert.True(Ui.Until(() => Ui.Text(state, "labelTcRunning") == "RUN"));
             }
         }
 

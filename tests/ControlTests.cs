@@ -218,11 +218,14 @@ namespace Privalix.Forms.Tests
                 TcPictureBox picture = new TcPictureBox { ImageLocationIndicatorOn = on, ImageLocationIndicatorOff = off, AdsPlcServer = server, PlcVariableName = "MAIN.bFlag" };
                 PictureBox inner = (PictureBox)picture.Controls[0];
                 Func<Color> shown = () => inner.Image == null ? Color.Empty : ((Bitmap)inner.Image).GetPixel(0, 0);
+                object handed = null;
+                picture.PlcVarValueChanged += (sender, item) => handed = item.PlcObject;
                 using (Show(picture))
                 {
                     Assert.True(Ui.Until(() => shown().ToArgb() == Color.Blue.ToArgb()));
                     AdsDevice.SetValue("MAIN.bFlag", true);
                     Assert.True(Ui.Until(() => shown().ToArgb() == Color.Red.ToArgb()));
+                    Assert.True(Ui.Until(() => true.Equals(handed)));
                 }
             }
         }

@@ -101,6 +101,11 @@ namespace TwinCAT.Ads
 
     public class AmsRouterNotificationEventArgs : EventArgs
     {
+        public AmsRouterNotificationEventArgs(AmsRouterState state)
+        {
+            State = state;
+        }
+
         public AmsRouterState State { get; private set; }
     }
 }

@@ -28,16 +28,17 @@ namespace TwinCAT.Ads
         private int port;
         private bool connected;
         private AdsState lastState;
+        private bool systemRunning;
         private readonly Timer timer = new Timer();
         private readonly Dictionary<int, Notification> notifications = new Dictionary<int, Notification>();
         private readonly Dictionary<int, ITcAdsSymbol> variableHandles = new Dictionary<int, ITcAdsSymbol>();
 
         public event AdsNotificationEventHandler AdsNotification;
         public event AdsStateChangedEventHandler AdsStateChanged;
-#pragma warning disable 67 // the stand-in's router and symbol table never change on their own
+#pragma warning disable 67 // the stand-in's symbol table never changes on its own
         public event EventHandler AdsSymbolVersionChanged;
-        public event AmsRouterNotificationEventHandler AmsRouterNotification;
 #pragma warning restore 67
+        public event AmsRouterNotificationEventHandler AmsRouterNotification;
 
         public TcAdsClient()
         {
@@ -70,6 +71,7 @@ namespace TwinCAT.Ads
             StateInfo state;
             TryReadState(out state);
             lastState = state.AdsState;
+            systemRunning = AdsDevice.SystemState == AdsState.Run;
             timer.Enabled = true;
         }
 
@@ -284,12 +286,20 @@ namespace TwinCAT.Ads
         }
 
         /// <summary>
-        /// Raises AdsStateChanged when the target's state changed, then each notification that is
-        /// due: the first time, on a change of its bytes (OnChange) or after its cycle time
-        /// (Cyclic).
+        /// For the local net id, raises AmsRouterNotification as the local router does: Stop when the
+        /// system leaves Run, Start when it is back in Run. Then raises AdsStateChanged when the
+        /// target's state changed, then each notification that is due: the first time, on a change
+        /// of its bytes (OnChange) or after its cycle time (Cyclic).
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
+            bool running = AdsDevice.SystemState == AdsState.Run;
+            if (IsLocal && running != systemRunning)
+            {
+                systemRunning = running;
+                if (AmsRouterNotification != null)
+                    AmsRouterNotification(this, new AmsRouterNotificationEventArgs(running ? AmsRouterState.Start : AmsRouterState.Stop));
+            }
             StateInfo state;
             TryReadState(out state);
             if (state.AdsState != lastState)
