@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Forms;
 using System.ComponentModel;
 
@@ -9,26 +8,10 @@ namespace Privalix.Forms
 	/// </summary>
 	public class SymbolFindDialog : System.Windows.Forms.Form
 	{
-		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Button buttonOk;
 		private System.Windows.Forms.Button buttonCancel;
 		private System.Windows.Forms.TextBox textBoxFind;
 		private System.Windows.Forms.Label label1;
-
-		/// <summary>
-		/// Clean up any resources being used.
-		/// </summary>
-		protected override void Dispose(bool disposing)
-		{
-			if( disposing )
-			{
-				if(components != null)
-				{
-					components.Dispose();
-				}
-			}
-			base.Dispose(disposing);
-		}
 
 		#region Windows Form Designer generated code
 
@@ -45,13 +28,13 @@ namespace Privalix.Forms
 			// 
 			// buttonOk
 			// 
+			this.buttonOk.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonOk.Location = new System.Drawing.Point(122, 38);
 			this.buttonOk.Name = "buttonOk";
 			this.buttonOk.Size = new System.Drawing.Size(75, 23);
 			this.buttonOk.TabIndex = 1;
 			this.buttonOk.Text = "Ok";
 			this.buttonOk.UseVisualStyleBackColor = true;
-			this.buttonOk.Click += new System.EventHandler(this.buttonOk_Click);
 			// 
 			// buttonCancel
 			// 
@@ -62,7 +45,6 @@ namespace Privalix.Forms
 			this.buttonCancel.TabIndex = 2;
 			this.buttonCancel.Text = "Cancel";
 			this.buttonCancel.UseVisualStyleBackColor = true;
-			this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
 			// 
 			// textBoxFind
 			// 
@@ -108,7 +90,6 @@ namespace Privalix.Forms
 		public SymbolFindDialog(bool allwaysOnTop)
 		{
 			InitializeComponent();
-			DialogResult = DialogResult.None;
 			this.TopMost = allwaysOnTop;
 		}
 
@@ -121,18 +102,6 @@ namespace Privalix.Forms
 		{
 			get{return textBoxFind.Text;}
 			set{textBoxFind.Text = value;}
-		}
-
-		private void buttonOk_Click(object sender, System.EventArgs e)
-		{
-			DialogResult = DialogResult.OK;
-			Close();
-		}
-
-		private void buttonCancel_Click(object sender, System.EventArgs e)
-		{
-			DialogResult = DialogResult.Cancel;
-			Close();
 		}
 	}
 }
