@@ -86,11 +86,15 @@ namespace Privalix.Forms
             if (ClientIsConnected)
                 return false;
 
+            // A client left by a failed connect, or by one made while the PLC was stopped, is
+            // released before it is replaced.
+            if (adsClient != null)
+                Disconnect(0);
             adsClient = new TwinCAT.Ads.TcAdsClient();
             try
             {
-                // On failure the new client object stays assigned to adsClient but is not disposed
-                // here.
+                // On failure the new client object stays assigned to adsClient. Disconnect, or
+                // the next Connect, disposes it.
                 adsClient.Connect(netId, svrPort);
             }
             catch (System.Exception err)
@@ -1411,8 +1415,16 @@ namespace Privalix.Forms
                         if (plcVar.Symbol != null)
                         {
                             // The handler is passed again as user data, matching the cast in
-                            // TcPlcClient_AdsNotification.
-                            plcVar.NotificationHandle = adsClient.AddDeviceNotification(plcVar.Symbol.IndexGroup, plcVar.Symbol.IndexOffset, adsStreamPlcConnect, 0, plcVar.Symbol.Size, plcVar.TransMode, plcVar.CycleTime, 0, plcVar.ValueChangedEvent);
+                            // TcPlcClient_AdsNotification. A variable that cannot be registered,
+                            // such as one larger than the buffer, is reported and skipped.
+                            try
+                            {
+                                plcVar.NotificationHandle = adsClient.AddDeviceNotification(plcVar.Symbol.IndexGroup, plcVar.Symbol.IndexOffset, adsStreamPlcConnect, 0, plcVar.Symbol.Size, plcVar.TransMode, plcVar.CycleTime, 0, plcVar.ValueChangedEvent);
+                            }
+                            catch (System.Exception err)
+                            {
+                                FireError("Unable to connect PLC variable: " + plcVar.Name + " " + err.Message);
+                            }
                         }
                         else
                         {
@@ -1421,8 +1433,9 @@ namespace Privalix.Forms
                     }
                 }
 
-                // The callback is attached only after all registrations succeed. An exception in
-                // the loop leaves it unattached until the next disconnect and connect.
+                // The callback is attached after the registrations. An exception outside a single
+                // registration, such as a failed symbol lookup, leaves it unattached until the
+                // next disconnect and connect.
                 adsClient.AdsNotification += new AdsNotificationEventHandler(TcPlcClient_AdsNotification);
             }
             catch (System.Exception err)

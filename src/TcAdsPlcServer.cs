@@ -50,9 +50,10 @@ namespace Privalix.Forms
             if (disposing && (components != null))
                 components.Dispose();
             
-            // PlcClient is disposed whatever the value of disposing, so a finalizer-driven call
-            // also tears down the ADS connection.
-            PlcClient.Dispose();
+            // PlcClient is disposed only on an explicit Dispose. A finalizer must not touch it,
+            // because it may already be finalized, and its timers belong to the UI thread.
+            if (disposing)
+                PlcClient.Dispose();
             
             base.Dispose(disposing);
         }

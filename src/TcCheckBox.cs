@@ -55,8 +55,8 @@ namespace Privalix.Forms
 			this.plcVariableTransMode = AdsTransMode.OnChange;
 	
 			this.isConnected = false;
-			// Every change of Checked writes to the PLC, including changes made by
-			// AdsNotificationHandler.
+			// A change of Checked by the user writes to the PLC. AdsNotificationHandler detaches
+			// this handler while it shows the PLC's value, so that value is never written back.
 			this.CheckedChanged+=new EventHandler(TcCheckBox_CheckedChanged);
 		}
 		
@@ -156,14 +156,8 @@ namespace Privalix.Forms
 		[Category("TcAds")]
 		public event TcPlcValueChangedEventHandler ValueChanged
 		{
-			// Only one external handler is kept, and adding one replaces the previous one. Remove
-			// clears it only for the same delegate.
-			add{ValueChangedHandlerExternal = value;}
-			remove
-			{
-				if (ValueChangedHandlerExternal == value)
-					ValueChangedHandlerExternal = null;
-			}
+			add{ValueChangedHandlerExternal += value;}
+			remove{ValueChangedHandlerExternal -= value;}
 		}
 		/// <summary>
 		/// Gets or sets the object that contains user specific data.
@@ -282,11 +276,13 @@ namespace Privalix.Forms
 						break;
 				}
 				
-				// This guard stops a write-back when the state already matches. A differing state
-				// is written back to the PLC through CheckedChanged.
+				// The write handler is detached while the state is set, so a value such as 2 or
+				// 0.5 is not overwritten with 0 or 1.
 				if(this.Checked != newState)
 				{
+					this.CheckedChanged-=new EventHandler(TcCheckBox_CheckedChanged);
 					this.Checked = newState;//Value changed event will be fired
+					this.CheckedChanged+=new EventHandler(TcCheckBox_CheckedChanged);
 				}
 			}
 
@@ -342,6 +338,9 @@ namespace Privalix.Forms
 		{
 			if( disposing )
 			{
+				// Deletes the device notification, so the server no longer calls back into a
+				// disposed control.
+				this.Disconnect();
 				if(components != null)
 				{
 					components.Dispose();

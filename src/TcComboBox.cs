@@ -54,8 +54,8 @@ namespace Privalix.Forms
 			this.plcVariableTransMode = AdsTransMode.OnChange;
 	
 			this.isConnected = false;
-			// Every index change writes to the PLC, including changes made by
-			// AdsNotificationHandler.
+			// An index change by the user writes to the PLC. AdsNotificationHandler detaches this
+			// handler while it shows the PLC's number, so that number is never written back.
 			this.SelectedIndexChanged+=new EventHandler(TcComboBox_SelectedIndexChanged);
 		}
 
@@ -156,13 +156,8 @@ namespace Privalix.Forms
 		[Category("TcAds")]
 		public event TcPlcValueChangedEventHandler ValueChanged
 		{
-			// Only one external handler is kept, and adding one replaces the previous one.
-			add{ValueChangedHandlerExternal = value;}
-			remove
-			{
-				if (ValueChangedHandlerExternal == value)
-					ValueChangedHandlerExternal = null;
-			}
+			add{ValueChangedHandlerExternal += value;}
+			remove{ValueChangedHandlerExternal -= value;}
 		}
 		/// <summary>
 		/// Gets or sets the object that contains user specific data.
@@ -282,16 +277,21 @@ namespace Privalix.Forms
 				// selection is left as it was. -1 clears the selection.
 				try
 				{
+					// The write handler is detached while the index is set, so a real such as
+					// 2.7 is not overwritten with the index 2. The finally attaches it again.
+					this.SelectedIndexChanged-=new EventHandler(TcComboBox_SelectedIndexChanged);
 					if(this.SelectedIndex != newIndex)
 					{
-						// Setting the index raises SelectedIndexChanged, which writes the same
-						// index back.
 						this.SelectedIndex = newIndex;//Value changed event will be fired
 					}
 				}
 				catch (Exception ex)
 				{
 					adsPlcServer.PlcClient.FireError(ex);
+				}
+				finally
+				{
+					this.SelectedIndexChanged+=new EventHandler(TcComboBox_SelectedIndexChanged);
 				}
 			}
 			//fire external event handler
@@ -372,6 +372,9 @@ namespace Privalix.Forms
 		{
 			if( disposing )
 			{
+				// Deletes the device notification, so the server no longer calls back into a
+				// disposed control.
+				this.Disconnect();
 				if(components != null)
 				{
 					components.Dispose();

@@ -70,6 +70,9 @@ namespace Privalix.Forms
         {
             if( disposing )
             {
+                // Deletes the device notification, so the server no longer calls back into a
+                // disposed control.
+                Disconnect();
                 if (components != null) 
                 {
                     components.Dispose();
@@ -186,14 +189,8 @@ namespace Privalix.Forms
         [Category("TcAds"),	Description("Occurs when the value of the connected PLC variable has changed.")]
         public event Privalix.Forms.TcPlcValueChangedEventHandler PlcVarValueChanged 
         {
-            // Only one subscriber is held. Adding one replaces the previous one, and removing
-            // clears it only when the same delegate is passed.
-            add { this.ValueChangedHandlerExternal = value; }
-            remove
-            {
-                if (this.ValueChangedHandlerExternal == value)
-                    this.ValueChangedHandlerExternal = null;
-            }
+            add { this.ValueChangedHandlerExternal += value; }
+            remove { this.ValueChangedHandlerExternal -= value; }
         }
         /// <summary>
         ///		Gets or sets the object that contains user specific data.
@@ -242,10 +239,10 @@ namespace Privalix.Forms
                 try
                 {
                     // A hidden control is shown only when AlwaysVisible is true. A control that is
-                    // already visible goes on to the check below.
+                    // already visible goes on to the check below only when it is false.
                     if ((alwaysVisible == true) && (this.Visible == false))
                        this.Visible = true;
-                    else if (this.Visible == true)
+                    else if ((alwaysVisible == false) && (this.Visible == true))
                     {
                         // Without a server the control hides at run time. In the designer it stays
                         // visible so it can still be placed and sized.
@@ -393,7 +390,11 @@ namespace Privalix.Forms
                     {
                         if (this.Visible == false)
                             this.Visible = true;
+                        // The replaced image is disposed, which frees its handle and its file.
+                        Image oldImage = pictureBox1.Image;
                         pictureBox1.Image = Image.FromFile(imageLocationIndicatorOn);
+                        if (oldImage != null)
+                            oldImage.Dispose();
                     }
                     else
                     {
@@ -410,7 +411,10 @@ namespace Privalix.Forms
                     {
                         if (this.Visible == false)
                             this.Visible = true;
+                        Image oldImage = pictureBox1.Image;
                         pictureBox1.Image = Image.FromFile(imageLocationIndicatorOff);
+                        if (oldImage != null)
+                            oldImage.Dispose();
                     }
                     else
                     {

@@ -167,9 +167,12 @@ namespace Privalix.Forms
 			}
 			remove
 			{
+				// As with add, the registration is made again for the handlers that remain.
 				Disconnect();
 
 				ValueChangedHandler -= value;
+
+				Connect();
 			}
 		}
 

@@ -49,9 +49,10 @@ namespace Privalix.Forms
             plcVariableTransMode = AdsTransMode.OnChange;
 
             isConnected = false;
-            // CheckedChanged fires for changes made in code too. A notification that flips Checked
-            // therefore writes the same state back to the PLC, and unchecking through another
-            // radio button in the same container writes false or 0.
+            // CheckedChanged fires for changes made in code too, so unchecking through another
+            // radio button in the same container writes false or 0. AdsNotificationHandler
+            // detaches this handler while it shows the PLC's value, so that value is not written
+            // back.
             this.CheckedChanged += new EventHandler(TcRadioButton_CheckedChanged);
         }
 
@@ -62,6 +63,9 @@ namespace Privalix.Forms
         {
             if( disposing )
             {
+                // Deletes the device notification, so the server no longer calls back into a
+                // disposed control.
+                Disconnect();
                 if (components != null) 
                 {
                     components.Dispose();
@@ -154,14 +158,8 @@ namespace Privalix.Forms
         [Category("TcAds"),	Description("Occurs when the value of the connected PLC variable has changed.")]
         public event Privalix.Forms.TcPlcValueChangedEventHandler ValueChanged 
         {
-            // Only one subscriber is held. Adding one replaces the previous one, and removing
-            // clears it only when the same delegate is passed.
-            add { this.ValueChangedHandlerExternal = value; }
-            remove
-            {
-                if (this.ValueChangedHandlerExternal == value)
-                    this.ValueChangedHandlerExternal = null;
-            }
+            add { this.ValueChangedHandlerExternal += value; }
+            remove { this.ValueChangedHandlerExternal -= value; }
         }
         /// <summary>
         ///		Gets or sets the object that contains user specific data.
@@ -245,10 +243,14 @@ namespace Privalix.Forms
                     case TwinCAT.Ads.AdsDatatypeId.ADST_BIT: newValue = (Boolean)plcObject ? true : false;
                         break;
                 }
-                // Setting Checked only on a real change avoids raising CheckedChanged, and with it
-                // a write to the PLC.
+                // Setting Checked only on a real change avoids raising CheckedChanged. The write
+                // handler is detached meanwhile, so a value such as 2 or 0.5 is not overwritten.
                 if (this.Checked != newValue)
+                {
+                    this.CheckedChanged -= new EventHandler(TcRadioButton_CheckedChanged);
                     this.Checked = newValue;
+                    this.CheckedChanged += new EventHandler(TcRadioButton_CheckedChanged);
+                }
             }
             // The external handler runs after the control is updated, and also for notifications
             // with a null value.

@@ -142,7 +142,9 @@ namespace Privalix.Forms
 				updateTextRect.Width = (int)sf.Width;
 				updateTextRect.Height = (int)sf.Height;
 				
-				g.DrawString(txt, this.Font, new System.Drawing.SolidBrush(this.ForeColor),tx,ty);
+				SolidBrush brText = new SolidBrush(this.ForeColor);
+				g.DrawString(txt, this.Font, brText,tx,ty);
+				brText.Dispose();
 			}
 
 			Draw3DBorder(g);

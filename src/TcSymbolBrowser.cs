@@ -56,6 +56,13 @@ namespace Privalix.Forms
 			{
 				components.Dispose();
 			}
+			if (disposing)
+			{
+				// The hover timer and the tooltip are not in components, so they are released
+				// here.
+				toolTipTimer.Dispose();
+				toolTipSymbol.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
@@ -398,6 +405,7 @@ namespace Privalix.Forms
 				treeViewSymbols.SelectedNode=treeViewSymbols.Nodes[0];
 				treeViewSymbols.Focus();
 			}
+			treeViewSymbols.ResumeLayout();
 			this.toolStripButtonLoad.Checked=false;
 			isActive=false;
 		}
@@ -607,7 +615,10 @@ namespace Privalix.Forms
 				{
 					adsPlcServer.PlcClient.WriteSymbol(currentSymbolInfo.Name, dlg.PlcValue);
 				}
-				catch {}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.Message, "Error writing PLC value", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
 			dlg.Dispose();
 		}

@@ -40,6 +40,9 @@ namespace Privalix.Forms
 		{
 			if( disposing )
 			{
+				// Detaches the handlers from the client, which would otherwise keep this control
+				// alive and call into its disposed labels.
+				AdsPlcServer = null;
 				if (components != null) 
 				{
 					components.Dispose();

@@ -308,9 +308,11 @@ namespace Privalix.Forms
 			}
 			set
 			{
-				// Switching mode neither connects nor disconnects, so a notification that is
-				// already registered stays in place.
+				// Input mode holds no notification, so switching mode disconnects and connects
+				// again; Connect registers only in display mode.
+				Disconnect();
 				isInput = value;
+				Connect();
 
 				if (isInput)
 				{

@@ -65,6 +65,9 @@ namespace Privalix.Forms
         {
             if( disposing )
             {
+                // Deletes the device notification, so the server no longer calls back into a
+                // disposed control.
+                Disconnect();
                 if (components != null) 
                 {
                     components.Dispose();
@@ -157,12 +160,8 @@ namespace Privalix.Forms
         [Category("TcAds"),	Description("Occurs when the value of the connected PLC variable has changed.")]
         public event Privalix.Forms.TcPlcValueChangedEventHandler PlcVarValueChanged 
         {
-            add { this.ValueChangedHandlerExternal = value; }
-            remove
-            {
-                if (this.ValueChangedHandlerExternal == value)
-                    this.ValueChangedHandlerExternal = null;
-            }
+            add { this.ValueChangedHandlerExternal += value; }
+            remove { this.ValueChangedHandlerExternal -= value; }
         }
         /// <summary>
         ///		Gets or sets the object that contains user specific data.
@@ -249,8 +248,9 @@ namespace Privalix.Forms
                     case TwinCAT.Ads.AdsDatatypeId.ADST_BIT: newValue = (Boolean)plcObject ? 1 : 0;
                         break;
                 }
-                // The comparison skips redundant sets. A value outside Minimum..Maximum (0..100 by
-                // default) makes the TrackBar setter throw ArgumentOutOfRangeException.
+                // The TrackBar setter throws outside Minimum..Maximum (0..100 by default), so the
+                // value is clamped first: 150 shows as 100. The comparison skips redundant sets.
+                newValue = Math.Max(this.Minimum, Math.Min(this.Maximum, newValue));
                 if (this.Value != newValue)
                     this.Value = newValue;
             }

@@ -502,6 +502,9 @@ namespace Privalix.Forms
 		{
 			if( disposing )
 			{
+				// Disposing the connectors deletes their device notifications.
+				foreach (TcPlcConnect connect in tcPlcConnect)
+					connect.Dispose();
 				if(components != null)
 				{
 					components.Dispose();

@@ -62,6 +62,16 @@ namespace Privalix.Forms.Tests
                     ((Button)input.Controls["buttonChangeValue"]).PerformClick();
                     Assert.Equal((short)55, AdsDevice.GetValue("MAIN.nCount"));
 
+                    input.IsInput = false;
+                    Assert.True(Ui.Until(() => input.LabelText == "55"));
+                    input.IsInput = true;
+                    input.TextText = "66";
+                    string error = null;
+                    Ui.WithModal(() => ((Button)input.Controls["buttonChangeValue"]).PerformClick(),
+                        box => { error = box.Text; box.Close(); });
+                    Assert.Null(error);
+                    Assert.Equal((short)66, AdsDevice.GetValue("MAIN.nCount"));
+
                     string title = null;
                     Ui.WithModal(() => ((Button)unnamed.Controls["buttonChangeValue"]).PerformClick(),
                         box => { title = box.Text; box.Close(); });
@@ -132,6 +142,11 @@ namespace Privalix.Forms.Tests
                 TcRadioButton intRadio = new TcRadioButton { AdsPlcServer = server, PlcVariableName = "MAIN.nCount" };
                 Panel panel = new Panel();
                 panel.Controls.Add(intRadio);
+                int[] calls = new int[4];
+                intBox.ValueChanged += (sender, item) => calls[0]++;
+                intBox.ValueChanged += (sender, item) => calls[1]++;
+                intRadio.ValueChanged += (sender, item) => calls[2]++;
+                intRadio.ValueChanged += (sender, item) => calls[3]++;
                 using (Show(boolBox, intBox, boolRadio, panel))
                 {
                     Ui.Pump(200);
@@ -141,6 +156,8 @@ namespace Privalix.Forms.Tests
                     AdsDevice.SetValue("MAIN.bFlag", false);
                     AdsDevice.SetValue("MAIN.nCount", (short)2);
                     Assert.True(Ui.Until(() => !boolBox.Checked && !intBox.Checked && !boolRadio.Checked && !intRadio.Checked));
+                    Assert.Equal((short)2, AdsDevice.GetValue("MAIN.nCount"));
+                    Assert.DoesNotContain(0, calls);
 
                     Ui.Raise(boolBox, "OnClick", EventArgs.Empty);
                     Assert.Equal(true, AdsDevice.GetValue("MAIN.bFlag"));
@@ -155,6 +172,10 @@ namespace Privalix.Forms.Tests
                     Ui.Raise(intRadio, "OnClick", EventArgs.Empty);
                     Assert.Equal((short)1, AdsDevice.GetValue("MAIN.nCount"));
                 }
+                int[] before = (int[])calls.Clone();
+                AdsDevice.SetValue("MAIN.nCount", (short)5);
+                Ui.Pump(300);
+                Assert.Equal(before, calls);
             }
         }
 
@@ -162,22 +183,39 @@ namespace Privalix.Forms.Tests
         public void ComboBoxAndTrackBarFollowAndWriteTheNumber()
         {
             Ui.Device();
+            AdsDevice.Declare("MAIN.fLevel", "REAL", AdsDatatypeId.ADST_REAL32, 4, "");
             using (TcAdsPlcServer server = new TcAdsPlcServer(801, ""))
             {
                 TcComboBox combo = new TcComboBox { ItemStrings = new string[] { "zero", "one", "two" }, AdsPlcServer = server, PlcVariableName = "MAIN.nCount" };
+                TcComboBox level = new TcComboBox { ItemStrings = new string[] { "low", "high" }, AdsPlcServer = server, PlcVariableName = "MAIN.fLevel" };
                 TcTrackBar slider = new TcTrackBar { AdsPlcServer = server, PlcVariableName = "MAIN.fTemp" };
-                using (Show(combo, slider))
+                int[] calls = new int[4];
+                combo.ValueChanged += (sender, item) => calls[0]++;
+                combo.ValueChanged += (sender, item) => calls[1]++;
+                slider.PlcVarValueChanged += (sender, item) => calls[2]++;
+                slider.PlcVarValueChanged += (sender, item) => calls[3]++;
+                using (Show(combo, level, slider))
                 {
                     AdsDevice.SetValue("MAIN.nCount", (short)2);
                     AdsDevice.SetValue("MAIN.fTemp", 30f);
-                    Assert.True(Ui.Until(() => combo.SelectedIndex == 2 && slider.Value == 30));
+                    AdsDevice.SetValue("MAIN.fLevel", 1.5f);
+                    Assert.True(Ui.Until(() => combo.SelectedIndex == 2 && slider.Value == 30 && level.SelectedIndex == 1));
+                    Assert.Equal(1.5f, AdsDevice.GetValue("MAIN.fLevel"));
+                    Assert.DoesNotContain(0, calls);
 
                     combo.SelectedIndex = 1;
                     Assert.Equal((short)1, AdsDevice.GetValue("MAIN.nCount"));
                     slider.Value = 60;
                     Ui.Raise(slider, "OnScroll", EventArgs.Empty);
                     Assert.Equal(60f, AdsDevice.GetValue("MAIN.fTemp"));
+                    AdsDevice.SetValue("MAIN.fTemp", 150f);
+                    Assert.True(Ui.Until(() => slider.Value == 100));
                 }
+                int[] before = (int[])calls.Clone();
+                AdsDevice.SetValue("MAIN.nCount", (short)0);
+                AdsDevice.SetValue("MAIN.fTemp", 5f);
+                Ui.Pump(300);
+                Assert.Equal(before, calls);
             }
         }
 
@@ -219,14 +257,22 @@ namespace Privalix.Forms.Tests
                 PictureBox inner = (PictureBox)picture.Controls[0];
                 Func<Color> shown = () => inner.Image == null ? Color.Empty : ((Bitmap)inner.Image).GetPixel(0, 0);
                 object handed = null;
+                int calls = 0;
                 picture.PlcVarValueChanged += (sender, item) => handed = item.PlcObject;
+                picture.PlcVarValueChanged += (sender, item) => calls++;
                 using (Show(picture))
                 {
                     Assert.True(Ui.Until(() => shown().ToArgb() == Color.Blue.ToArgb()));
+                    Image first = inner.Image;
                     AdsDevice.SetValue("MAIN.bFlag", true);
                     Assert.True(Ui.Until(() => shown().ToArgb() == Color.Red.ToArgb()));
                     Assert.True(Ui.Until(() => true.Equals(handed)));
+                    Assert.Throws<ArgumentException>(() => first.Width);
                 }
+                int before = calls;
+                AdsDevice.SetValue("MAIN.bFlag", false);
+                Ui.Pump(300);
+                Assert.Equal(before, calls);
             }
         }
 
@@ -274,7 +320,10 @@ namespace Privalix.Forms.Tests
             using (TcPlcConnect connect = new TcPlcConnect { ConnectionTag = "tag", AdsPlcServer = server, PlcVariableName = "MAIN.fTemp" })
             {
                 object value = null, tag = null;
+                TcPlcValueChangedEventHandler other = (sender, item) => { };
+                connect.ValueChanged += other;
                 connect.ValueChanged += (sender, item) => { value = item.PlcObject; tag = item.ConnectionTag; };
+                connect.ValueChanged -= other;
                 Assert.True(Ui.Until(() => value != null));
                 Assert.Equal(1.5f, value);
                 Assert.Equal("tag", tag);
@@ -285,6 +334,7 @@ namespace Privalix.Forms.Tests
         public void BindingsOutliveStopAndRunAndClearOnDisconnect()
         {
             Ui.Device();
+            AdsDevice.Declare("MAIN.aBig", "ARRAY [0..2999] OF INT", AdsDatatypeId.ADST_INT16, 6000, "");
             AdsDevice.SetValue("MAIN.nCount", (short)3);
             using (TcAdsPlcServer server = new TcAdsPlcServer(801, ""))
             {
@@ -294,6 +344,8 @@ namespace Privalix.Forms.Tests
                     Assert.True(Ui.Until(() => count.LabelText == "3"));
                     AdsDevice.PlcState = AdsState.Stop;
                     Assert.True(Ui.Until(() => !server.PlcIsRunning));
+                    TcPlcConnect big = new TcPlcConnect { AdsPlcServer = server, PlcVariableName = "MAIN.aBig" };
+                    big.ValueChanged += (sender, item) => { };
                     AdsDevice.SetValue("MAIN.nCount", (short)9);
                     AdsDevice.PlcState = AdsState.Run;
                     Assert.True(Ui.Until(() => count.LabelText == "9"));

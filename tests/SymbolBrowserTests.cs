@@ -130,6 +130,23 @@ namespace Privalix.Forms.Tests
             Assert.Equal("3", oldValue);
             Assert.Equal((short)77, AdsDevice.GetValue("MAIN.nCount"));
 
+            string error = null;
+            Ui.WithModal(() => MenuItem("writeInfoToolStripMenuItem").PerformClick(), dialog =>
+            {
+                if (dialog is ChangeValueDialog)
+                {
+                    dialog.Controls["textBoxNewValue"].Text = "99999";
+                    ((Button)dialog.Controls["buttonOk"]).PerformClick();
+                }
+                else
+                {
+                    error = dialog.Text;
+                    dialog.Close();
+                }
+            });
+            Assert.Equal("Error writing PLC value", error);
+            Assert.Equal((short)77, AdsDevice.GetValue("MAIN.nCount"));
+
             Ui.Raise(tree, "OnMouseDown", At(tree.Nodes[0], MouseButtons.Right));
             Ui.WithModal(() => MenuItem("writeInfoToolStripMenuItem").PerformClick(), dialog =>
             {

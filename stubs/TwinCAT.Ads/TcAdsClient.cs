@@ -270,10 +270,12 @@ namespace TwinCAT.Ads
         #region Notifications
         /// <summary>
         /// Watches length bytes at the index group and offset; their value is copied into the
-        /// stream at offset when the notification is raised.
+        /// stream at offset when the notification is raised, so the stream must hold them.
         /// </summary>
         public int AddDeviceNotification(long indexGroup, long indexOffset, AdsStream dataStream, int offset, int length, AdsTransMode transMode, int cycleTime, int maxDelay, object userData)
         {
+            if (offset + length > dataStream.Length)
+                throw new ArgumentOutOfRangeException("length", "The stream cannot hold " + length + " bytes at offset " + offset + ".");
             Read(indexGroup, indexOffset, length);
             notifications.Add(++lastHandle, new Notification { IndexGroup = indexGroup, IndexOffset = indexOffset, Stream = dataStream, Offset = offset, Length = length, TransMode = transMode, CycleTime = cycleTime, UserData = userData });
             return lastHandle;
