@@ -514,7 +514,7 @@ namespace Privalix.Forms
             int startIdx, endIdx, stringLength;
 
 
-            bool lok;
+            bool isStringArray;
             // Arrays are detected by the type text starting with "ARR". A type text shorter than
             // three characters makes Substring throw.
             if (symbol.Type.Substring(0, 3) != "ARR")
@@ -656,10 +656,10 @@ namespace Privalix.Forms
                         startIdx = 0;
                         endIdx = 0;
                         stringLength = 0;
-                        lok = GetBigTypeArgs(symbol.Type, ref startIdx, ref endIdx, ref stringLength);
+                        isStringArray = GetBigTypeArgs(symbol.Type, ref startIdx, ref endIdx, ref stringLength);
                         // The bounds are inclusive. For example, [0..9] gives 10 elements.
                         int size = (endIdx - startIdx) + 1;
-                        if (lok)
+                        if (isStringArray)
                         {
                             string[] strArray = new string[size];
                             for (i = 0; i < size; i++)
@@ -1236,7 +1236,7 @@ namespace Privalix.Forms
                 try
                 {
 
-                    DateTime test1 = System.DateTime.Now;
+                    DateTime startTime = System.DateTime.Now;
 
                     // The variable handle is created once and reused for all ten writes, then
                     // released.
@@ -1251,7 +1251,7 @@ namespace Privalix.Forms
                     }
                     adsClient.DeleteVariableHandle(hFub);
 
-                    TimeSpan t = System.DateTime.Now - test1;
+                    TimeSpan t = System.DateTime.Now - startTime;
                     System.Windows.Forms.MessageBox.Show("Passed 10 of SetPlcValue!\n\n" + t.TotalMilliseconds + " ms.", "Test Result", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
                 catch (System.Exception ex)

@@ -56,10 +56,10 @@ namespace Privalix.Forms
             this.ResizeRedraw = true;
             // Any size change repaints the control so the docked picture is redrawn at the new
             // size.
-            this.SizeChanged += new EventHandler(TcBitmap_SizeChanged);
+            this.SizeChanged += new EventHandler(TcPictureBox_SizeChanged);
         }
 
-        private void TcBitmap_SizeChanged(object sender, System.EventArgs e)
+        private void TcPictureBox_SizeChanged(object sender, System.EventArgs e)
         {
             this.Invalidate();
         }
@@ -255,8 +255,8 @@ namespace Privalix.Forms
                         // This read is synchronous and the cast needs a boolean PLC variable. A
                         // missing symbol or another type throws, and the catch below leaves the
                         // visibility as it was.
-                        bool derValue = (bool)adsPlcServer.PlcClient.ReadSymbol(plcVariableName);
-                        if (derValue == true)
+                        bool indicatorOn = (bool)adsPlcServer.PlcClient.ReadSymbol(plcVariableName);
+                        if (indicatorOn == true)
                         {
                             // Only whether a path is set is checked here. The notification handler
                             // also checks that the file exists.
@@ -381,8 +381,8 @@ namespace Privalix.Forms
                     pictureBox1.Image = null;
                     return;
                 }
-                bool derValue = (bool)notificationItem.PlcObject;
-                if (derValue == true)
+                bool indicatorOn = (bool)notificationItem.PlcObject;
+                if (indicatorOn == true)
                 {
                     // File.Exists returns false for a null or empty path, so an unset image is
                     // treated as a missing file.

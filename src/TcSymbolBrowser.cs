@@ -127,7 +127,7 @@ namespace Privalix.Forms
 			this.toolStripButtonLoad.Size = new System.Drawing.Size(23, 22);
 			this.toolStripButtonLoad.Text = "toolStripButton1";
 			this.toolStripButtonLoad.ToolTipText = "Browse for symbols";
-			this.toolStripButtonLoad.Click += new System.EventHandler(this.toolStripButton1_Click);
+			this.toolStripButtonLoad.Click += new System.EventHandler(this.toolStripButtonLoad_Click);
 			// 
 			// toolStripSeparator1
 			// 
@@ -367,7 +367,7 @@ namespace Privalix.Forms
 		}
 
 
-		private void toolStripButton1_Click(object sender, System.EventArgs e)
+		private void toolStripButtonLoad_Click(object sender, System.EventArgs e)
 		{
 			// With no server or a stopped PLC, the tree is only cleared.
 			if(adsPlcServer==null || !adsPlcServer.PlcIsRunning)
@@ -551,7 +551,7 @@ namespace Privalix.Forms
 			if (e.KeyChar==8 && toolStripTextBox1.Text.Length<=1) toolStripButton4.Checked=false;
 			else if (e.KeyChar==(char)13 && toolStripTextBox1.Text.Length==0) toolStripButton4.Checked=false;
 			else toolStripButton4.Checked=true;
-			if (e.KeyChar==(char)13) toolStripButton1_Click(null,null);
+			if (e.KeyChar==(char)13) toolStripButtonLoad_Click(null,null);
 		}
 
 		private void treeViewSymbols_DoubleClick(object sender, System.EventArgs e)

@@ -87,7 +87,7 @@ namespace Privalix.Forms
 			this.buttonChangeValue.Text = "#";
 			this.buttonChangeValue.UseVisualStyleBackColor = true;
 			this.buttonChangeValue.Visible = false;
-			this.buttonChangeValue.Click += new System.EventHandler(this.button1_Click);
+			this.buttonChangeValue.Click += new System.EventHandler(this.buttonChangeValue_Click);
 			// 
 			// labelPlcValue
 			// 
@@ -107,7 +107,7 @@ namespace Privalix.Forms
 			this.textBoxPlcValue.Name = "textBoxPlcValue";
 			this.textBoxPlcValue.Size = new System.Drawing.Size(143, 48);
 			this.textBoxPlcValue.TabIndex = 1;
-			this.textBoxPlcValue.Validating += new System.ComponentModel.CancelEventHandler(this.textBox1_Validating);
+			this.textBoxPlcValue.Validating += new System.ComponentModel.CancelEventHandler(this.textBoxPlcValue_Validating);
 			// 
 			// TcText
 			// 
@@ -540,7 +540,7 @@ namespace Privalix.Forms
 			buttonChangeValue.Height = labelPlcValue.Height;
 		}
 
-		private void button1_Click(object sender, EventArgs e)
+		private void buttonChangeValue_Click(object sender, EventArgs e)
 		{
 			// A write is attempted only in input mode while no notification is registered. Any
 			// other state shows the configuration error box instead.
@@ -563,7 +563,7 @@ namespace Privalix.Forms
 			}
 		}
 
-		private void textBox1_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+		private void textBoxPlcValue_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// Raises the control's own Validating with the same arguments, so a handler that sets
 			// Cancel also cancels the text box validation.
