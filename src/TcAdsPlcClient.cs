@@ -1001,7 +1001,7 @@ namespace Privalix.Forms
             {
                 // The stream is passed as the value object, and the library decides how it is
                 // converted.
-                adsClient.WriteSymbol(symbol, (object)dataStream);
+                adsClient.WriteSymbol(symbol, dataStream);
             }
             catch (System.Exception err)
             {
@@ -1205,15 +1205,15 @@ namespace Privalix.Forms
                     break;
 
                 case AdsDatatypeId.ADST_REAL32:
-                    adsClient.WriteSymbol(symbol, (Single)Single.Parse(strValue));
+                    adsClient.WriteSymbol(symbol, Single.Parse(strValue));
                     break;
 
                 case AdsDatatypeId.ADST_REAL64:
-                    adsClient.WriteSymbol(symbol, (Double)Double.Parse(strValue));
+                    adsClient.WriteSymbol(symbol, Double.Parse(strValue));
                     break;
 
                 case AdsDatatypeId.ADST_STRING:
-                    adsClient.WriteSymbol(symbol, (string)strValue);
+                    adsClient.WriteSymbol(symbol, strValue);
                     break;
             }
         }

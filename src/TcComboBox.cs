@@ -237,22 +237,22 @@ namespace Privalix.Forms
 				switch (notificationItem.Symbol.Datatype)
 				{
 					case AdsDatatypeId.ADST_INT8:
-						newIndex = (int) ((sbyte) val);
+						newIndex = (sbyte) val;
 						break;
 					case AdsDatatypeId.ADST_INT16:
-						newIndex = (int) ((short) val);
+						newIndex = (short) val;
 						break;
 					case AdsDatatypeId.ADST_INT32:
-						newIndex = (int) ((int) val);
+						newIndex = (int) val;
 						break;
 					case AdsDatatypeId.ADST_INT64:
 						newIndex = (int) ((long) val);
 						break;
 					case AdsDatatypeId.ADST_UINT8:
-						newIndex = (int) ((byte) val);
+						newIndex = (byte) val;
 						break;
 					case AdsDatatypeId.ADST_UINT16:
-						newIndex = (int) ((ushort) val);
+						newIndex = (ushort) val;
 						break;
 					case AdsDatatypeId.ADST_UINT32:
 						newIndex = (int) ((uint) val);
@@ -269,7 +269,7 @@ namespace Privalix.Forms
 						break;
 					// A BIT variable selects item 0 for false and item 1 for true.
 					case AdsDatatypeId.ADST_BIT:
-						newIndex = (int) (((bool) val)?1:0);
+						newIndex = ((bool) val)?1:0;
 						break;
 				}
 

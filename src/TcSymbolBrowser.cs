@@ -415,7 +415,7 @@ namespace Privalix.Forms
 		/// </summary>
 		private TreeNode CreateNewNode(TcAdsSymbolInfo symbol)
 		{
-			TreeNode node = new TreeNode(symbol.Name as string);
+			TreeNode node = new TreeNode(symbol.Name);
 			// Every node carries its TcAdsSymbolInfo in Tag; the double-click, menu and tooltip
 			// handlers cast Tag back to that type.
 			node.Tag = symbol;
