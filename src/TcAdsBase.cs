@@ -32,9 +32,8 @@ namespace Privalix.Forms
         {
             add
             {
-                TcAdsStateChangedEventHandler handler = value;
                 tcAdsSystemStateChanged += value;
-                handler(AdsSystemState); // Call handler method immediately
+                value(AdsSystemState); // Call handler method immediately
             }
             remove
             {

@@ -44,9 +44,8 @@ namespace Privalix.Forms
         {
             add
             {
-                TcAdsStateChangedEventHandler handler = value;
                 tcClientStateChanged += value;
-                handler(AdsClientState); // Call handler method immediately
+                value(AdsClientState); // Call handler method immediately
             }
             remove
             {
@@ -60,11 +59,10 @@ namespace Privalix.Forms
         {
             add
             {
-                TcAdsStateChangedEventHandler handler = value;
                 tcClientConnect += value;
                 // New subscribers get the system state, not the client state, so they learn at
                 // once whether to connect.
-                handler(AdsSystemState); // Call handler method immediately
+                value(AdsSystemState); // Call handler method immediately
             }
             remove
             {

@@ -236,8 +236,7 @@ namespace Privalix.Forms
             // returned.
             int startIdx = 0;
             int endIdx = 0;
-            bool ret = this.GetBigTypeArgs(str, ref startIdx, ref endIdx, ref stringLength);
-            return ret;
+            return this.GetBigTypeArgs(str, ref startIdx, ref endIdx, ref stringLength);
         }
 
         ///
@@ -286,8 +285,6 @@ namespace Privalix.Forms
             int notificationHandle = 0;
             // Every path below stores the registration in plcNotifications, so ConnectPlcObjects
             // can retry it on the next Run even when it is not connected now.
-            AdsTransMode transMode_ = transMode;
-
             try
             {
                 if (this.ClientIsRunning)
@@ -299,13 +296,13 @@ namespace Privalix.Forms
                     {
                         // The handler is passed as ADS user data. TcPlcClient_AdsNotification
                         // casts e.UserData back to TcPlcValueChangedEventHandler to call it.
-                        notificationHandle = adsClient.AddDeviceNotification(symbol.IndexGroup, symbol.IndexOffset, adsStreamPlcConnect, 0, symbol.Size, transMode_, cycleTime, 0, handler);
+                        notificationHandle = adsClient.AddDeviceNotification(symbol.IndexGroup, symbol.IndexOffset, adsStreamPlcConnect, 0, symbol.Size, transMode, cycleTime, 0, handler);
                     }
                     // A handle of 0 means either that the symbol was not found or that the
                     // registration returned no handle. Both cases are treated as failure.
                     if (notificationHandle != 0)
                     {
-                        TcAdsNotificationItem plcNotification = new TcAdsNotificationItem(userControl, plcVariableName, handler, cycleTime, transMode_, notificationHandle, symbol, connectionTag);
+                        TcAdsNotificationItem plcNotification = new TcAdsNotificationItem(userControl, plcVariableName, handler, cycleTime, transMode, notificationHandle, symbol, connectionTag);
                         plcNotifications.Add(plcNotification);
                         returnValue = true;
                     }
@@ -313,7 +310,7 @@ namespace Privalix.Forms
                     {
                         // The item is kept without a symbol or handle, so a later Run can find the
                         // variable if it appears after an online change.
-                        TcAdsNotificationItem plcNotification = new TcAdsNotificationItem(userControl, plcVariableName, handler, cycleTime, transMode_, connectionTag);
+                        TcAdsNotificationItem plcNotification = new TcAdsNotificationItem(userControl, plcVariableName, handler, cycleTime, transMode, connectionTag);
                         plcNotifications.Add(plcNotification);
                         returnValue = false;
                         FireError("Unable to connect PLC variable: " + plcVariableName);
@@ -326,7 +323,7 @@ namespace Privalix.Forms
                 {
                     // While the PLC is not running, the registration is only remembered and counts
                     // as success. It is registered with ADS in ConnectPlcObjects.
-                    TcAdsNotificationItem plcNotification = new TcAdsNotificationItem(userControl, plcVariableName, handler, cycleTime, transMode_, connectionTag);
+                    TcAdsNotificationItem plcNotification = new TcAdsNotificationItem(userControl, plcVariableName, handler, cycleTime, transMode, connectionTag);
                     plcNotifications.Add(plcNotification);
                     returnValue = true;
                 }

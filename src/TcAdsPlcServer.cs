@@ -82,11 +82,10 @@ namespace Privalix.Forms
             {
                 // New subscribers are called once at once with the current state, so a screen
                 // shows the state without waiting for the next change.
-                TcAdsStateChangedEventHandler handler = value;
                 tcAdsSystemStateChanged += value;
                 // The handler is called directly, so a null value throws here after the += has
                 // already run.
-                handler(PlcClient.AdsSystemState); // Call handler method immediately
+                value(PlcClient.AdsSystemState); // Call handler method immediately
             }
             remove
             {
@@ -104,9 +103,8 @@ namespace Privalix.Forms
             {
                 // Same pattern as the system event: subscribing also delivers the current PLC
                 // state once.
-                TcAdsStateChangedEventHandler handler = value;
                 tcAdsClientStateChanged += value;
-                handler(PlcClient.AdsClientState); // Call handler method immediately
+                value(PlcClient.AdsClientState); // Call handler method immediately
             }
             remove
             {

@@ -452,9 +452,7 @@ namespace Privalix.Forms
             // 5.
             if (lvData.Items.Count < var.GetLength(0))
             {
-                int plus = var.GetLength(0) - lvData.Items.Count;
-                int max = lvData.Items.Count + plus;
-                for (int i = lvData.Items.Count; i < max; i++)
+                for (int i = lvData.Items.Count; i < var.GetLength(0); i++)
                 {
                     // A new row gets its 1-based number and stored description. It also gets five
                     // empty data cells, so any column from 2 to 6 can be written no matter which
