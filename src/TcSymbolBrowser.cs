@@ -545,13 +545,13 @@ namespace Privalix.Forms
 
 		private void toolStripTextBox1_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			// KeyPress fires before the text changes, so Backspace (8) on one character or less
-			// means the box is about to be empty. Enter (13) reloads the tree with the current
+			// KeyPress fires before the text changes, so Backspace on one character or less
+			// means the box is about to be empty. Enter reloads the tree with the current
 			// filter.
-			if (e.KeyChar==8 && toolStripTextBox1.Text.Length<=1) toolStripButton4.Checked=false;
-			else if (e.KeyChar==(char)13 && toolStripTextBox1.Text.Length==0) toolStripButton4.Checked=false;
+			if (e.KeyChar==(char)Keys.Back && toolStripTextBox1.Text.Length<=1) toolStripButton4.Checked=false;
+			else if (e.KeyChar==(char)Keys.Enter && toolStripTextBox1.Text.Length==0) toolStripButton4.Checked=false;
 			else toolStripButton4.Checked=true;
-			if (e.KeyChar==(char)13) toolStripButtonLoad_Click(null,null);
+			if (e.KeyChar==(char)Keys.Enter) toolStripButtonLoad_Click(null,null);
 		}
 
 		private void treeViewSymbols_DoubleClick(object sender, System.EventArgs e)
